@@ -1,0 +1,11 @@
+using System;
+
+namespace Sage.Data.CRE
+{
+    /// <summary>
+    /// Contains an updated IConnectionInfo value.
+    /// </summary>
+    public class CurrentConnectionInfoChangedEventArgs : EventArgs
+    {
+    }
+}
