@@ -14,6 +14,7 @@ namespace Sage.Data.CRE
         CREEstimatingDatabaseConnectionInfo,
         CRESystemConnectionInfo,
         SolvinorOfficeConnectionInfo,
-        SMConnectionInfo
+        SMConnectionInfo,
+        LegacyPOIVConnectionInfo
     }
 }

@@ -5,7 +5,7 @@ namespace Sage.Data.CRE
     /// <summary>
     /// Contains an updated IConnectionInfo value.
     /// </summary>
-    public class CurrentConnectionInfoChangedEventArgs : EventArgs
+    public partial class CurrentConnectionInfoChangedEventArgs : EventArgs
     {
     }
 }

@@ -197,8 +197,9 @@ namespace Sage.Data.CRE
 			IDbConnection connection =  _connectionPool.GetConnection(connectionString);
 
 			tsDbConnection dbConnection = connection as tsDbConnection;
-			// Handlers are added on each request, so a reused pooled connection gains another pair
-			// every time it is handed out.
+			// The pair is taken off before it is added, so a reused pooled connection holds it once.
+			dbConnection.ConnectionRefreshed -= new ConnectionRefreshedEventHandler(this.tsDbConnection_ConnectionRefreshed);
+			dbConnection.TableChanged -= new TableChangedHandler(this.tsDbConnection_TableChanged);
 			dbConnection.ConnectionRefreshed += new ConnectionRefreshedEventHandler(this.tsDbConnection_ConnectionRefreshed);
 			dbConnection.TableChanged += new TableChangedHandler(this.tsDbConnection_TableChanged);
 

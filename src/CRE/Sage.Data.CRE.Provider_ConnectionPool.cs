@@ -386,7 +386,7 @@ namespace Sage.Data.CRE
                 (
                 !CachedDatabaseIsCurrent(WorkingSetConnectionKeys.AccountingConnection, "provider=Accounting Data", connectionString) ||
                 !CachedDatabaseIsCurrent(WorkingSetConnectionKeys.EstimatingEstimateConnection, "provider=Estimating Estimate", connectionString) ||
-                !CachedDatabaseIsCurrent(WorkingSetConnectionKeys.EstimatingDatabaseConnection, "provider=Estimating Database ", connectionString)
+                !CachedDatabaseIsCurrent(WorkingSetConnectionKeys.EstimatingDatabaseConnection, "provider=Estimating Database", connectionString)
                 );
         }
 

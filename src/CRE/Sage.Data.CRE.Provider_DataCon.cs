@@ -8,7 +8,7 @@ namespace Sage.Data.CRE
     /// <summary>
     /// The event arguments for the current connection info changed
     /// </summary>
-    public sealed class CurrentConnectionInfoChangedEventArgs : EventArgs
+    public sealed partial class CurrentConnectionInfoChangedEventArgs : EventArgs
     {
         /// <summary>
         /// The connection type being modified

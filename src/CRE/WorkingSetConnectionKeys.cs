@@ -10,8 +10,8 @@ namespace Sage.Data.CRE
 		#region Properties
 
 		/// <summary>
-		/// Except for the office key, these key names must match ConnectionInfoType member names,
-		/// because SetConnectionInfo parses them into that enum.
+		/// These key names must match ConnectionInfoType member names, because SetConnectionInfo
+		/// parses them into that enum.
 		/// </summary>
 		public static string AccountingConnection
 			{ get { return "CREAccountingConnectionInfo"; } }
