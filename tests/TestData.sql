@@ -9,3 +9,9 @@ CREATE TABLE NAM_TS_FILE_TYPES (FILE_TYPE CHAR(3) PRIMARY KEY, DESCRIPTION VARCH
 INSERT INTO NAM_TS_FILE_TYPES VALUES ('api', 'invoice', 0, 0, 0, 1, 0, 0, 1, 0, 0, 2, 'new', 'history', NULL, NULL, NULL),
 	('bli', 'invoice', 0, 1, 0, 1, 0, 0, 1, 0, 0, 3, 'unbilled', 'billed', 'history', NULL, NULL),
 	('glt', 'transaction', 0, 0, 1, 0, 0, 1, 0, 0, 0, 1, 'current', NULL, NULL, NULL, NULL);
+
+CREATE TABLE APM_VENDOR (VENDOR CHAR(10) PRIMARY KEY, NAME VARCHAR(30) NOT NULL, BALANCE DECIMAL(12,2), ACTIVE BIT);
+INSERT INTO APM_VENDOR VALUES ('ACME', 'Acme Supply', 120.5, 1), ('BOLT', 'Bolt & Nut', 0, 0), ('CRANE', 'Crane Rental', 75, 1);
+CREATE TABLE xSQL_StoredProcedures ("Name" TEXT PRIMARY KEY, "Definition" TEXT);
+INSERT INTO xSQL_StoredProcedures VALUES ('spVendors', 'Create Procedure spVendors() as SELECT VENDOR, NAME AS VENDOR_NAME, BALANCE FROM APM_VENDOR'),
+	('spAllVendors', 'Create Procedure spAllVendors() as SELECT * FROM APM_VENDOR');

@@ -52,15 +52,16 @@ namespace Sage.Data.CRE
 		}
 
 		/// <summary>
-		/// Listens to the adapter's RowUpdating so that the commands are made when needed.
+		/// Listens to the adapter's RowUpdating so that the commands are made when needed; called
+		/// with the old adapter to stop and with the new one, before it is set, to start.
 		/// </summary>
 		protected override void SetRowUpdatingHandler(DbDataAdapter adapter)
 		{
 			tsDbDataAdapter dataAdapter = (tsDbDataAdapter)adapter;
 			if (adapter == base.DataAdapter)
-				dataAdapter.RowUpdating += OnRowUpdating;
-			else
 				dataAdapter.RowUpdating -= OnRowUpdating;
+			else
+				dataAdapter.RowUpdating += OnRowUpdating;
 		}
 
 		private void OnRowUpdating(object sender, RowUpdatingEventArgs e)
