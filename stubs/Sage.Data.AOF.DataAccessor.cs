@@ -108,12 +108,14 @@ namespace Sage.Data.AOF
 		protected internal abstract void BuildUpdateCommands(IDbDataAdapter adapter);
 
 		/// <summary>
-		/// Adds the working-set parameters and returns the text to run; by default the text is
-		/// unchanged.
+		/// Adds the working-set parameters and returns the text to run, each [type@Name] token
+		/// written as "@Name".
 		/// </summary>
 		protected internal virtual string BindParametersToCommandText(IDbCommand command, string commandText, WorkingSet parameters)
 		{
 			BuildParametersCollection(command, commandText, parameters);
+			foreach (ParameterInfo info in ParameterConstructor.GetFullParameterDefinitions(commandText))
+				commandText = commandText.Replace(info.Token, "@" + info.Name);
 			return commandText;
 		}
 

@@ -317,13 +317,15 @@ namespace Sage.Data.CRE
 			{
 				command.CommandText = "CREATE TABLE IF NOT EXISTS \"" + PROCEDURE_TABLE + "\" (\"Name\" TEXT PRIMARY KEY, \"Definition\" TEXT)";
 				command.ExecuteNonQuery();
-				command.CommandText = "INSERT OR REPLACE INTO \"" + PROCEDURE_TABLE + "\" (\"Name\", \"Definition\") VALUES (@Name, @Definition)";
+				// Delete, then insert: a table reloaded from a CSV file has no key to replace on.
+				command.CommandText = "DELETE FROM \"" + PROCEDURE_TABLE + "\" WHERE \"Name\" = @Name; INSERT INTO \"" + PROCEDURE_TABLE + "\" (\"Name\", \"Definition\") VALUES (@Name, @Definition)";
 				foreach (StoredProcedure procedure in Parse(text))
 				{
 					command.Parameters.Clear();
 					command.Parameters.AddWithValue("@Name", procedure.Name);
 					command.Parameters.AddWithValue("@Definition", procedure.Definition);
-					rows += command.ExecuteNonQuery();
+					command.ExecuteNonQuery();
+					rows++;
 				}
 			}
 			_changedTable = PROCEDURE_TABLE;
