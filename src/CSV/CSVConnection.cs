@@ -19,14 +19,11 @@ namespace Sage.Data.CSV
 	/// </summary>
 	public class CSVConnection : xSQLConnection
 	{
-		private string _folder = null;
-
 		/// <summary>
 		/// Sets the folder of the CSV files.
 		/// </summary>
 		public void Initialize(string folder)
 		{
-			_folder = folder;
 			ConnectionString = folder;
 		}
 
@@ -37,7 +34,7 @@ namespace Sage.Data.CSV
 		{
 			SqliteConnection store = new SqliteConnection("Data Source=:memory:");
 			store.Open();
-			foreach(string path in Directory.GetFiles(_folder, "*.csv"))
+			foreach(string path in Directory.GetFiles(ConnectionString, "*.csv"))
 			{
 				ArrayList records = Read(File.ReadAllText(path));
 				DataTable table = new DataTable(Path.GetFileNameWithoutExtension(path));
@@ -72,7 +69,7 @@ namespace Sage.Data.CSV
 				{
 					WriteRecord(text, row.ItemArray);
 				}
-				File.WriteAllText(Path.Combine(_folder, table.TableName + ".csv"), text.ToString());
+				File.WriteAllText(Path.Combine(ConnectionString, table.TableName + ".csv"), text.ToString());
 			}
 		}
 

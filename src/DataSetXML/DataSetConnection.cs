@@ -14,7 +14,6 @@ namespace Sage.Data.DataSetXML
 	/// </summary>
 	public class DataSetConnection : xSQLConnection
 	{
-		private string _path = null;
 		private string _dataSetName = null;
 
 		/// <summary>
@@ -22,7 +21,6 @@ namespace Sage.Data.DataSetXML
 		/// </summary>
 		public void Initialize(string path)
 		{
-			_path = path;
 			ConnectionString = path;
 		}
 
@@ -32,7 +30,7 @@ namespace Sage.Data.DataSetXML
 		protected override SqliteConnection OpenStore()
 		{
 			DataSet dataSet = new DataSet();
-			dataSet.ReadXml(_path, XmlReadMode.ReadSchema);
+			dataSet.ReadXml(ConnectionString, XmlReadMode.ReadSchema);
 			_dataSetName = dataSet.DataSetName;
 
 			SqliteConnection store = new SqliteConnection("Data Source=:memory:");
@@ -51,7 +49,7 @@ namespace Sage.Data.DataSetXML
 		{
 			DataSet dataSet = ReadTables();
 			dataSet.DataSetName = _dataSetName;
-			dataSet.WriteXml(_path, XmlWriteMode.WriteSchema);
+			dataSet.WriteXml(ConnectionString, XmlWriteMode.WriteSchema);
 		}
 
 		/// <summary>
