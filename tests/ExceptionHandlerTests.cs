@@ -92,6 +92,7 @@ namespace Sage.Data.CRE.Tests
 			ExceptionErrorInfo info = Translate(new Exception("outer", Marshal(tsErrorCodes.StatusCode_FILE_ALREADY_OPENED, "Read APM", "")));
 			Assert.AreEqual("status 85", info.ErrorSummary);
 			Assert.AreEqual("security", Translate(new SecurityException("security")).ErrorSummary);
+			Assert.IsNotNull(Translate(new DataException("data", new InvalidOperationException("inner"))));
 
 			PervasiveExceptionHandler handler = new PervasiveExceptionHandler();
 			Assert.IsFalse(handler.HandleException(Marshal(tsErrorCodes.StatusCode_UNIQUE_KEYVALUE_NOT_FOUND, "Read", "")));

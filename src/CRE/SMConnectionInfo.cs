@@ -70,9 +70,8 @@ namespace Sage.Data.CRE
 		{
 			// The server name and DSN are joined as given, as "ServerName=A;ServerDSN=B".
 			string connectionString = "ServerName=" + _ServerName + ";" + "ServerDSN=" + _ServerDSN;
-			// The text is used as a format string with no arguments, so a brace in either value
-			// makes string.Format throw.
-			string format  = string.Format(System.Threading.Thread.CurrentThread.CurrentCulture, connectionString);
+			// The text is passed as an argument, so a brace in either value is kept as written.
+			string format  = string.Format(System.Threading.Thread.CurrentThread.CurrentCulture, "{0}", connectionString);
 
 			return format;
 		}

@@ -118,8 +118,16 @@ namespace Sage.Data.CRE
                     resultConnection = new tsDbConnection();
                     resultConnection.ConnectionString = connectionString;
                     // Open runs while the pool lock is held, so a slow open blocks every other
-                    // pool call until it finishes.
-                    resultConnection.Open();
+                    // pool call until it finishes. A connection that fails to open is disposed.
+                    try
+                    {
+                        resultConnection.Open();
+                    }
+                    catch
+                    {
+                        resultConnection.Dispose();
+                        throw;
+                    }
                 }
             }
 
@@ -171,9 +179,9 @@ namespace Sage.Data.CRE
                             connectionPoolData.InUse = false;
 
                             // This is set by RemoveConnections while the connection was checked
-                            // out; here the deferred close is carried out.
+                            // out; here the deferred close and dispose are carried out.
                             if (connectionPoolData.CloseOnRelease)
-                                connection.Close();
+                                CloseConnection(connection);
 
                             bubbleEntry = connectionPoolData;
 

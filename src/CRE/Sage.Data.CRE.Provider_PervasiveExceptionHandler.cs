@@ -103,10 +103,13 @@ namespace Sage.Data.CRE
             {
                 // Keep descending the exception chain until a handled exception is found or
                 // until our potential inner exception is null.
-                // Base method also checks HandledExceptions, so include in this if statement.
                 returnValue = CanHandleException(ex.InnerException, 
                     ref action, 
                     ref customHandler);
+                // When nothing below is handled, this exception's own type is checked in
+                // HandledExceptions.
+                if (!returnValue)
+                    returnValue = base.CanHandleException(ex, ref action, ref customHandler);
             }
             else
             {
