@@ -53,6 +53,12 @@ namespace Sage.Data.CRE.Tests
 			accessor.Update(table.DataSet, select);
 			Assert.AreEqual("Id,Name,City\r\n1,\"Smith, \"\"Jay\"\"\",Leeds\r\n2,Brown,York\r\n4,\"New \"\"one\"\"\",Bath\r\n",
 				File.ReadAllText(Path.Combine(_folder, "customers.csv")));
+
+			const string joined = "SELECT orders.OrderId, orders.Note, customers.Name FROM orders, customers WHERE orders.OrderId = '11' AND customers.Id = '2'";
+			table = accessor.GetDataTable(joined);
+			table.Rows[0]["Note"] = "joined";
+			accessor.Update(table.DataSet, joined);
+			Assert.AreEqual("OrderId,Code,Note\r\n10,007,\"two\nlines\"\r\n11,,joined\r\n12,x,y\r\n", File.ReadAllText(Path.Combine(_folder, "orders.csv")));
 		}
 
 		[Test]
@@ -85,6 +91,7 @@ namespace Sage.Data.CRE.Tests
 			adapter.InsertCommand = Command("CustInsert", CommandType.StoredProcedure);
 			CSVCommandBuilder builder = new CSVCommandBuilder();
 			builder.DataAdapter = adapter;
+			builder.RefreshSchema();
 			Assert.AreSame(adapter.UpdateCommand, builder.GetUpdateCommand());
 			Assert.AreEqual("CustomerName", adapter.UpdateCommand.Parameters["@Name"].SourceColumn);
 			Assert.AreEqual(DataRowVersion.Original, adapter.UpdateCommand.Parameters["@Original_Id"].SourceVersion);
