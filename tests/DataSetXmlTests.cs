@@ -80,6 +80,10 @@ namespace Sage.Data.CRE.Tests
 			table.Rows[1].Delete();
 			table.Rows.Add(4, "Dee", true, 1.5m, new DateTime(2023, 7, 8));
 			accessor.Update(table.DataSet, Select);
+			const string joined = "SELECT Orders.OrderId, Orders.Total, Customer.Name FROM Orders INNER JOIN Customer ON Orders.CustomerId = Customer.Id WHERE Orders.OrderId = 10";
+			DataTable orders = accessor.GetDataTable(joined);
+			orders.Rows[0]["Total"] = 21m;
+			accessor.Update(orders.DataSet, joined);
 
 			DataSet file = new DataSet();
 			file.ReadXml(_path, XmlReadMode.ReadSchema);
@@ -89,6 +93,7 @@ namespace Sage.Data.CRE.Tests
 			Assert.AreEqual(1.5m, customer.Rows.Find(4)["Balance"]);
 			Assert.AreEqual(typeof(DateTime), customer.Columns["Since"].DataType);
 			Assert.AreEqual(3, file.Tables["Orders"].Rows.Count);
+			Assert.AreEqual(21m, file.Tables["Orders"].Rows.Find(10)["Total"]);
 		}
 
 		[Test]
@@ -159,6 +164,7 @@ namespace Sage.Data.CRE.Tests
 			adapter.InsertCommand = Command(connection, "CustInsert", CommandType.StoredProcedure);
 			DataSetCommandBuilder builder = new DataSetCommandBuilder();
 			builder.DataAdapter = adapter;
+			builder.RefreshSchema();
 
 			DataSetParameter active = (DataSetParameter)adapter.SelectCommand.Parameters["@Active"];
 			Assert.AreEqual("Active", active.SourceColumn);

@@ -256,11 +256,12 @@ namespace Sage.Data.DataSetXML
 			_deleteCommand.CommandType = CommandType.Text;
 
 
-			// All table names are joined with commas, so with several tables the statements name
-			// every one of them, for example "INSERT INTO a,b".
-			string insert = string.Format("INSERT INTO {0} \n(", string.Join(",", (string[]) sp.TableNames.ToArray(typeof(string))));
-			string update = string.Format("UPDATE {0} \nSET ", string.Join(",", (string[]) sp.TableNames.ToArray(typeof(string))));
-			string delete = string.Format("DELETE FROM {0}", string.Join(",", (string[]) sp.TableNames.ToArray(typeof(string))));
+			// Only the first table is written; with several tables, the fields of the others are
+			// left out.
+			string table = (string) sp.TableNames[0];
+			string insert = string.Format("INSERT INTO {0} \n(", table);
+			string update = string.Format("UPDATE {0} \nSET ", table);
+			string delete = string.Format("DELETE FROM {0}", table);
 			string values = " \nVALUES(";
 			string theWhere = " \nWHERE ";
 
@@ -272,17 +273,23 @@ namespace Sage.Data.DataSetXML
 			foreach(string field in fields)
 			{
 
-			    // The field is compared before it is trimmed, so a NOTES or LINKS field with
-			    // surrounding spaces still gets Original_ parameters.
-			    bool generateOriginalParameters =     (field != LINKS && field != NOTES) ? true : false;
+			    // NOTES and LINKS fields, with or without surrounding spaces, get no Original_
+			    // parameters.
+			    bool generateOriginalParameters =     (field.Trim() != LINKS && field.Trim() != NOTES) ? true : false;
 
 				string f = field.Trim();
+				if(f.IndexOf('.') >= 0 && !f.StartsWith(table + ".", StringComparison.OrdinalIgnoreCase))
+				{
+					continue;
+				}
+				// A qualified field is read from, and written to, its column by its own name.
+				string column = f.Substring(f.IndexOf('.') + 1);
 				Type fieldType = GetFieldType(f, fieldDefinitions);
 				// Example: field "Orders.Id" gives parameter @Orders_DOT_REPLADCFEMENT_Id, and its
 				// original is @Original_Orders_DOT_REPLADCFEMENT_Id.
 				string paramName = "@" + f.Replace(".", DOT_REPLACEMENT);
 				string originalParamName = "@Original_" + f.Replace(".", DOT_REPLACEMENT);
-				string parameterName = f.Replace(".", DOT_REPLACEMENT);
+				string parameterName = column;
 				Hashtable aliases = new Hashtable(CaseInsensitiveHashCodeProvider.Default, CaseInsensitiveComparer.Default);
 				sp.GetReverseFieldAliasHash(aliases);
 				// If the field has an alias in the query, the parameter reads its value from the
@@ -300,8 +307,8 @@ namespace Sage.Data.DataSetXML
 					_deleteCommand.Parameters.Add(new DataSetParameter(_parentContainer, originalParamName, fieldType, 0, parameterName, ParameterDirection.Input, DataRowVersion.Original));
 				}
 
-				insertFields.Add(f);
-				updateFields.Add(string.Format("{0}={1}", f, paramName));
+				insertFields.Add(column);
+				updateFields.Add(string.Format("{0}={1}", column, paramName));
 				paramFields.Add(paramName);
 				if(generateOriginalParameters)
 				{
@@ -343,6 +350,8 @@ namespace Sage.Data.DataSetXML
 
 			int result;
 			DataSet parameters = (DataSet) (paramCommand.Execute(out result));
+			// Refilled on each call, so a refresh does not add the parameters twice.
+			command.Parameters.Clear();
 			foreach(DataRow row in parameters.Tables[0].Rows)
 			{
 				string parameterName = (string) row["ParameterName"];
