@@ -19,11 +19,11 @@ namespace Sage.Data.CRE
 			_reportError = reportError;
 
 			// Out of memory interrupts rather than being reported and continued.
-			this.AddHandledException(new OutOfMemoryException().GetType(), Action.Interrupt, null);
+			this.AddHandledException(typeof(OutOfMemoryException), Action.Interrupt, null);
 
-			this.AddHandledException(new System.Data.DataException().GetType(), Action.ShowMessageAndContinue, new CustomHandler(this.ReportError));
-			this.AddHandledException(new System.Data.ConstraintException().GetType(), Action.ShowMessageAndContinue, new CustomHandler(this.ReportError));
-            this.AddHandledException(new System.Security.SecurityException().GetType(), Action.ShowMessageAndContinue, new CustomHandler(this.ReportError));
+			this.AddHandledException(typeof(System.Data.DataException), Action.ShowMessageAndContinue, new CustomHandler(this.ReportError));
+			this.AddHandledException(typeof(System.Data.ConstraintException), Action.ShowMessageAndContinue, new CustomHandler(this.ReportError));
+            this.AddHandledException(typeof(System.Security.SecurityException), Action.ShowMessageAndContinue, new CustomHandler(this.ReportError));
             
 			// Exceptions not listed here are rethrown with added information.
 			this.UnhandledExceptionAction(Action.RethrowWithAdditionalInformation, null);

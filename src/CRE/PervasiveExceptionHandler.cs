@@ -27,12 +27,12 @@ namespace Sage.Data.CRE
             // Add relevant handled exception types to the collection of handled exception types
 
             // Ado.NET specific errors
-            AddHandledException(new DataException().GetType(), Action.Custom, ReportException);
-            // Handlers are registered by exact runtime type through GetType on fresh instances.
-            AddHandledException(new ConstraintException().GetType(), Action.Custom, ReportException);
+            AddHandledException(typeof(DataException), Action.Custom, ReportException);
+            // Handlers are registered by exact type.
+            AddHandledException(typeof(ConstraintException), Action.Custom, ReportException);
 
             // Pervasive specific errors
-            AddHandledException(new SecurityException().GetType(), Action.Custom, ReportException);
+            AddHandledException(typeof(SecurityException), Action.Custom, ReportException);
         }
         #endregion
 
@@ -235,14 +235,13 @@ namespace Sage.Data.CRE
         /// <returns></returns>
         private bool _ExceptionOperationIsOnGlobalFiles(string sExceptionOperation)
         {
-            bool foundOnGlobalFieles = false;
+            bool foundOnGlobalFiles = false;
 
             if (!string.IsNullOrEmpty(sExceptionOperation))
             {
                 // A substring match after upper-casing, so "read qxml" matches "QXM" anywhere in
                 // the text.
-                string compareString = sExceptionOperation;
-                compareString = compareString.ToUpper();
+                string compareString = sExceptionOperation.ToUpper();
 
                 string[] globalFilePrefixes = new string[]{
                     "QXM",
@@ -254,13 +253,13 @@ namespace Sage.Data.CRE
                 {
                     if (compareString.Contains(globalFilePrefixes[i]))
                     {
-                        foundOnGlobalFieles = true;
+                        foundOnGlobalFiles = true;
                         break; //Break out of for loop we found a match.
                     }
                 }
             }
 
-            return foundOnGlobalFieles;
+            return foundOnGlobalFiles;
         }
         #endregion
     }
