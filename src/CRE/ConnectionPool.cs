@@ -204,7 +204,7 @@ namespace Sage.Data.CRE
                         if (connection.State == ConnectionState.Open)
                         {
                             bubbleEntry = new ConnectionPoolInfo(connection);
-                            ((ArrayList)_pool[connectionString]).Add(bubbleEntry);
+                            connectionSpecificArray.Add(bubbleEntry);
                         }
                     }
                 }

@@ -44,9 +44,6 @@ namespace Sage.Data.CRE
             // All state lives in the base class, which copies provider, folder, credentials and
             // the write flag.
             base.SetInstanceData(connectionInfo);
-
-            // nothing added to this class yet
-            CoreConnectionInfo ci = connectionInfo as CoreConnectionInfo;
 		}
 		/// <summary>
 		/// Gets the connection string.
@@ -56,9 +53,7 @@ namespace Sage.Data.CRE
 		{
 			// The string is the base one unchanged, with provider "Core" and folder "local" from
 			// the constructors.
-			string baseString = base.GetConnectionString();
-
-			return baseString;
+			return base.GetConnectionString();
 		}
 	}
 }

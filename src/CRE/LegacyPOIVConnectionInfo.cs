@@ -60,9 +60,7 @@ namespace Sage.Data.CRE
 		protected override string GetConnectionString()
 		{
 			// A folder of C:\Data gives "dbq=C:\Data;".
-			string format  = string.Format(CultureInfo.CurrentCulture, "dbq={0};", _dataFolderPath);
-
-			return format;
+			return string.Format(CultureInfo.CurrentCulture, "dbq={0};", _dataFolderPath);
 		}
 		#endregion	// Private & Protected Methods
 	}

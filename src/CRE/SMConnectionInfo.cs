@@ -69,11 +69,7 @@ namespace Sage.Data.CRE
 		protected override string GetConnectionString()
 		{
 			// The server name and DSN are joined as given, as "ServerName=A;ServerDSN=B".
-			string connectionString = "ServerName=" + _ServerName + ";" + "ServerDSN=" + _ServerDSN;
-			// The text is passed as an argument, so a brace in either value is kept as written.
-			string format  = string.Format(System.Threading.Thread.CurrentThread.CurrentCulture, "{0}", connectionString);
-
-			return format;
+			return "ServerName=" + _ServerName + ";" + "ServerDSN=" + _ServerDSN;
 		}
 		#endregion
 	}
