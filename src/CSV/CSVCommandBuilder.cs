@@ -210,13 +210,13 @@ namespace Sage.Data.CSV
 				dataCommand.Parameters.Add(new CSVParameter("@TableName", tablename));
 
 				int result;
-				DataSet dataTable = (DataSet) dataCommand.Execute(out result);
-				if(dataTable == null) 
+				DataSet fieldDefinitionSet = (DataSet) dataCommand.Execute(out result);
+				if(fieldDefinitionSet == null) 
 				{
 					throw new DataException("UnableToRetrieveFieldDefinitions");
 				}
 
-				foreach(DataRow row in dataTable.Tables[0].Rows)
+				foreach(DataRow row in fieldDefinitionSet.Tables[0].Rows)
 				{
 					// With more than one table, names are qualified as "table.field" so they match
 					// the qualified select fields in GetFieldType.
@@ -268,7 +268,7 @@ namespace Sage.Data.CSV
 
 			    // NOTES and LINKS fields, with or without surrounding spaces, get no Original_
 			    // parameters.
-			    bool generateOriginalParameters =     (field.Trim() != LINKS && field.Trim() != NOTES) ? true : false;
+			    bool generateOriginalParameters = field.Trim() != LINKS && field.Trim() != NOTES;
 
 				string f = field.Trim();
 				if(f.IndexOf('.') >= 0 && !f.StartsWith(table + ".", StringComparison.OrdinalIgnoreCase))
@@ -346,7 +346,7 @@ namespace Sage.Data.CSV
 			foreach(DataRow row in parameters.Tables[0].Rows)
 			{
 				string parameterName = (string) row["ParameterName"];
-				string fieldName = (string) row[DATATYPE];
+				string typeName = (string) row[DATATYPE];
 
 				//Strip the @ parameter marker and restore the . that cannot be used
 				//in the object name.
@@ -376,7 +376,7 @@ namespace Sage.Data.CSV
 						newParameterName = aliases[originalParameterName].ToString();
 					}
 				}
-				command.Parameters.Add(new CSVParameter(parameterName, Type.GetType(fieldName), 0, newParameterName, 
+				command.Parameters.Add(new CSVParameter(parameterName, Type.GetType(typeName), 0, newParameterName, 
 					ParameterDirection.Input, sourceDataVersion));
 
 
